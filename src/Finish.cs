@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class Finish : MonoBehaviour {
+
+	private bool started = false;
+
+	void OnTriggerEnter(Collider other){
+		if (other.transform.tag == "Player" && !started){
+			// Game type 0 shows the continue dialogue, 2 shows multiplayer results, and any other
+			// type shows single results.
+			if (Base.loadInfo.gameType == 0) {
+				HUD.hud.ShowContinueDialogue();
+			} else if (Base.loadInfo.gameType == 2) {
+				HUD.hud.ResultMultiplayerScreen();
+			} else {
+				HUD.hud.ResultSingleScreen();
+			}
+			Former.rider.GetComponent<MoveController>().EndOfRace(3f, true);
+		}
+	}
+
+}
