@@ -435,7 +435,7 @@ public class Animator_OWN : MonoBehaviour
         random_ravnovesie.enabled = true;
         // Balance sway runs only while not flying and slower than 15; otherwise it fades out by
         // 10% per call.
-        if (moveController.info.flyingState != FlyingState.FlyNoDown && moveController.info.flyingState != FlyingState.Fly && moveController.info.velocity < 15f)
+        if (moveController.info.flyingState != MoveController.UpDown.Up && moveController.info.flyingState != MoveController.UpDown.Down && moveController.info.velocity < 15f)
         {
             random_ravnovesie.weight = Mathf.Lerp(random_ravnovesie.weight, 1f, 0.1f);
 

@@ -5,7 +5,7 @@ public class ChangeObjects : MonoBehaviour {
 	void Start () {
 		// In game type 4 the coins are hidden and the plain start gate replaces the level-one
 		// gate.
-		if (Base.loadInfo.gameType == 4) {
+		if (Base.loadInfo.gameType == Base.GameType.Tutorial) {
 			GameObject coins = transform.Find("Objects/Coins").gameObject;
 			coins.SetActive(false);
 			

@@ -8,9 +8,9 @@ public class Finish : MonoBehaviour {
 		if (other.transform.tag == "Player" && !started){
 			// Game type 0 shows the continue dialogue, 2 shows multiplayer results, and any other
 			// type shows single results.
-			if (Base.loadInfo.gameType == 0) {
+			if (Base.loadInfo.gameType == Base.GameType.SingleInfinite) {
 				HUD.hud.ShowContinueDialogue();
-			} else if (Base.loadInfo.gameType == 2) {
+			} else if (Base.loadInfo.gameType == Base.GameType.MultAsync) {
 				HUD.hud.ResultMultiplayerScreen();
 			} else {
 				HUD.hud.ResultSingleScreen();

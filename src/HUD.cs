@@ -170,7 +170,7 @@ public class HUD : MonoBehaviour
 
         // The two result screens swap roles by mode. NGUI_resScreen is always the one filled in
         // and shown, so multiplayer and online races use the layout named ResultsScreen2.
-        if (Base.loadInfo.gameType == Base.GameType.Multiplayer || Base.loadInfo.gameType == Base.GameType.Online)
+        if (Base.loadInfo.gameType == Base.GameType.MultAsync || Base.loadInfo.gameType == Base.GameType.MultSync)
         {
             NGUI_resScreen = NGUIroot.transform.Find("ResultsScreen2").gameObject;
             NGUI_resScreen2 = NGUIroot.transform.Find("ResultsScreen").gameObject;
@@ -201,7 +201,7 @@ public class HUD : MonoBehaviour
         resultVictory = background.transform.FindChild("LabelVictory").gameObject.GetComponent<UILabel>();
         // Place and score rows exist only on the multiplayer layout. In single-player these arrays
         // stay null and ResultMultiplayerScreen must not run.
-        if (Base.loadInfo.gameType == Base.GameType.Multiplayer || Base.loadInfo.gameType == Base.GameType.Online)
+        if (Base.loadInfo.gameType == Base.GameType.MultAsync || Base.loadInfo.gameType == Base.GameType.MultSync)
         {
             rankPoints = background.transform.FindChild("LabelRankPointsVal").gameObject.GetComponent<UILabel>();
             place = new UILabel[4];
@@ -347,7 +347,7 @@ public class HUD : MonoBehaviour
 
         // Rank widgets are looked up only for Multiplayer, not Online, even though Online also
         // uses the multiplayer result layout above.
-        if(Base.loadInfo.gameType == Base.GameType.Multiplayer)
+        if(Base.loadInfo.gameType == Base.GameType.MultAsync)
         {
             playerRank = new UILabel[4];
             for (int i = 1; i <= 4; i++)
@@ -735,7 +735,7 @@ public class HUD : MonoBehaviour
         NGUITools.SetActive(NGUI_continue, false);
         // Multiplayer ends the race and goes through the ad, offer and high-score checks. Every
         // other mode goes straight to the single-player results.
-        if (Base.loadInfo.gameType == Base.GameType.Multiplayer)
+        if (Base.loadInfo.gameType == Base.GameType.MultAsync)
         {
             moveController.EndOfRace(0f, true);
             PreResultsChecks();

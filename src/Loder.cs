@@ -47,7 +47,7 @@ public class Loder : MonoBehaviour {
 		Vector3 pos;
 		
 		
-		if(Base.loadInfo.gameType == GAME_TYPE.match){
+		if(Base.loadInfo.gameType == Base.GameType.MultAsync){
 			// Random.Range(0, 2) on ints picks Player0 or Player1.
 			choisen = this.transform.Find("BeginPoint/Player" + Random.Range(0,2));
 			pos = choisen.position;
@@ -105,7 +105,7 @@ public class Loder : MonoBehaviour {
 		Former former = this.GetComponent<Former>();
 		former.moveController = moveController;
 		board.GetComponent<SnowTrack>().trackMat.SetColor("_Color",former.snowTrackColor);
-		if(Base.loadInfo.gameType == GAME_TYPE.match){
+		if(Base.loadInfo.gameType == Base.GameType.MultAsync){
 			foreach(GameObject NPCitem in NPC)
 				NPCitem.transform.Find("board").GetComponent<SnowTrackNPC>().trackMat.SetColor("_Color",former.snowTrackColor);
 		}
@@ -137,7 +137,7 @@ public class Loder : MonoBehaviour {
 		HUD.hud.loaded = true;	
 		moveController.enabled = true;
 		player.rigidbody.useGravity = true;	
-		if(Base.loadInfo.gameType == GAME_TYPE.match){
+		if(Base.loadInfo.gameType == Base.GameType.MultAsync){
 			foreach(GameObject NPCitem in NPC){
 				NPCitem.GetComponent<NPCtracker>().LetsGo();
 			}

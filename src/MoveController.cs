@@ -820,7 +820,7 @@ public class MoveController : MonoBehaviour
         HUD.hud.UpdateAttempts();
         if (Base.loadInfo.attempts < 0 )
         {
-            if (Base.loadInfo.gameType == GameType.Player || Base.loadInfo.gameType == GameType.Arcade )
+            if (Base.loadInfo.gameType == Base.GameType.SingleInfinite || Base.loadInfo.gameType == Base.GameType.MultAsync )
             {
                 HUD.hud.ShowContinueDialogue();
             }
@@ -851,7 +851,7 @@ public class MoveController : MonoBehaviour
 
         // Vector3.zero means no air respawn point was set, so the part-based respawn is used
         // instead.
-        if (Base.loadInfo.gameType == GameType.Locator && respawnPoint != Vector3.zero)
+        if (Base.loadInfo.gameType == Base.GameType.Tutorial && respawnPoint != Vector3.zero)
         {
             cTransform.position = respawnPoint;
         }
@@ -862,7 +862,7 @@ public class MoveController : MonoBehaviour
             PartController part = hitCurrent.transform.root.GetComponent<PartController>();
             cTransform.position = part.GetRespawnPoint(cTransform.position);
 
-            if (Base.loadInfo.gameType == GameType.Player)
+            if (Base.loadInfo.gameType == Base.GameType.SingleInfinite)
             {
                 part.RestoreNumBlock();
             }

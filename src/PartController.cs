@@ -8,7 +8,7 @@ public class PartController : MonoBehaviour {
 	public void UpNum(){
 		 
 		// In single mode, objects in the block being left are reset first.
-		if(Base.loadInfo.gameType == GAME_TYPE.single){
+		if(Base.loadInfo.gameType == Base.GameType.SingleInfinite){
 		RestoreNumBlock();
 		}
 		nums[currentNumIndex].SetActive(false);

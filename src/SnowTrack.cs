@@ -131,7 +131,7 @@ public class SnowTrack : MonoBehaviour {
             }
         }
 
-        var tCheckFly = (this.character.info.flyingState == Airports.INFLIGHT&&!this.character.info.parachuteOn&&!this.character.info.fallingOn&&!this.character.info.trickOn&&!this.character.info.canDoTrick & !this.character.info.terrainRocks&&!this.character.info.smallJump) || this.character.info.flyingState == Airports.ENDLANDING;
+        var tCheckFly = (this.character.info.flyingState == MoveController.UpDown.Micro&&!this.character.info.parachuteOn&&!this.character.info.fallingOn&&!this.character.info.trickOn&&!this.character.info.canDoTrick & !this.character.info.terrainRocks&&!this.character.info.smallJump) || this.character.info.flyingState == MoveController.UpDown.Land;
 
 
         // prevPos is not advanced while airborne, and inAir makes the next quad start at the

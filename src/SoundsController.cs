@@ -63,7 +63,7 @@ public class SoundsController : MonoBehaviour
 	
 	public void AudioCharacter() 
 	{	
-		if(this.moveController.info.flyingState == FlyingState.AirOfFall || this.moveController.info.flyingState == FlyingState.Stay)
+		if(this.moveController.info.flyingState == MoveController.UpDown.Micro || this.moveController.info.flyingState == MoveController.UpDown.Land)
 		{
 			
 			if(this.moveController.info.terrainRocks || this.moveController.info.canDoTrick)
