@@ -89,7 +89,9 @@ public static class Scenes {
 	delegate GameObject PartMaker (int index, bool start);
 
 	static void Level (PartMaker part) {
-		new GameObject("UI Root").tag = "NGUIroot";
+		GameObject ui = new GameObject("UI Root");
+		ui.tag = "NGUIroot";
+		Obj("HighScoreScreen", ui.transform).SetActive(false);
 		new GameObject("Background");
 		Add<SnowFall>(new GameObject("SnowFall"));
 
@@ -123,9 +125,9 @@ public static class Scenes {
 		GameObject p = new GameObject(name);
 		if (start) p.tag = "StartPart";
 		Obj("In", p.transform); Obj("Out", p.transform, 0, 0, PartLength);
-		Box("Ground", p.transform, new Vector3(0, -0.5f, 12.5f), new Vector3(200, 1, 25), false).layer = Ground;
-		Box("Springboard", p.transform, new Vector3(0, -0.5f, 35), new Vector3(200, 1, 20), false, start ? null : "Springboard").layer = Ground;
-		Box("Ground", p.transform, new Vector3(0, -0.5f, 52.5f), new Vector3(200, 1, 15), false).layer = Ground;
+		Box("Ground", p.transform, new Vector3(0, -0.5f, 12.5f), new Vector3(2000, 1, 25), false).layer = Ground;
+		Box("Springboard", p.transform, new Vector3(0, -0.5f, 35), new Vector3(2000, 1, 20), false, start ? null : "Springboard").layer = Ground;
+		Box("Ground", p.transform, new Vector3(0, -0.5f, 52.5f), new Vector3(2000, 1, 15), false).layer = Ground;
 		PartController pc = Add<PartController>(p);
 		pc.nums = new GameObject[4];
 		for (int b = 0; b < 4; b++) {
@@ -151,10 +153,10 @@ public static class Scenes {
 	/// <summary>The seven parts of place1 and place2: coins and trees in each, and one theme each.</summary>
 	static GameObject Place (int index, bool start) {
 		return PartBase(start ? "StartPart" : "Part" + index, start, (block, b) => {
+			for (int x = 5; x <= 20; x += 5)
+				for (int z = 10; z < PartLength; z += 15) Box("Tree", block, new Vector3(x, 3, z), new Vector3(4, 6, 2), true, "Tree");
 			if (start) { if (b == 0) StartObjects(block.parent); return; }
 			for (int c = 0; c < 3; c++) Trigger("Coin", block, 0, 8 + 2 * c);
-			for (int x = 5; x <= 20; x += 5)
-				for (int z = 20; z < PartLength; z += 30) Box("Tree", block, new Vector3(x, 3, z), new Vector3(2, 6, 2), true, "Tree");
 			switch (index) {
 				case 0:
 					Trigger("Cone_1", block, 0, 18);

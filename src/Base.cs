@@ -336,6 +336,7 @@ public class Base : MonoBehaviour
 		// Validation runs only after ten runs and then on every third run, such as runs 12, 15 and
 		// 18.
 		if (profile.totalRun > 10 && profile.totalRun % 3 == 0) Validator();
+		StartCoroutine(DownloadTrack());
 	}
 	
 	private void OnGameFromLocation () {

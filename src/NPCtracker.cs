@@ -764,7 +764,7 @@ public class NPCtracker : MonoBehaviour {
 		
 		string file;
 		if(Base.profile.totalRun > 5) {
-			if(UnityEngine.Random.Range(-1, 1) > 0)
+			if(UnityEngine.Random.Range(0, 2) > 0)
 				file = 0+".txt";
 			else
 				file = 1+".txt"; 

@@ -69,7 +69,7 @@ public class AdsSdkSample : MonoBehaviour {
 		installed = true;
 	}
 
-	void Update () { sdk.RunQueued(); }
+	void Update () { if (adsSdk == this) sdk.RunQueued(); }
 	void OnApplicationFocus (bool focus) { sdk.OnApplicationFocus(focus); }
 	void OnApplicationQuit () { sdk.OnApplicationQuit(); }
 	void OnDestroy () {
