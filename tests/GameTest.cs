@@ -23,6 +23,7 @@ public abstract class GameTest : IDisposable {
 		Main_menu.offerNotShowedYet = true;
 		Base.qtyBannerLoaded = 0;
 		BillingStore.AcceptPurchasesInTest(false);
+		UnityEngine.Random.seed = 7;
 		Console.SetOut(log);
 	}
 
@@ -48,6 +49,50 @@ public abstract class GameTest : IDisposable {
 
 	protected void Run (params string[] commands) {
 		foreach (string c in commands) Host.Execute(c);
+	}
+
+	/// <summary>Runs frames until <paramref name="done"/> holds or the seconds pass; says whether it holds.</summary>
+	protected bool WaitFor (Func<bool> done, float seconds) {
+		for (float t = 0; t < seconds && !done(); t += 0.02f) Run("wait 0.02");
+		return done();
+	}
+
+	protected GameObject Rider { get { return GameObject.Find(Base.profile.model); } }
+	protected MoveController Mover { get { return Rider.GetComponent<MoveController>(); } }
+
+	/// <summary>Starts a level with a menu button (after setting up the profile) and waits until the rider rides.</summary>
+	protected void StartRun (string menuMethod = "StartLocation1", Action profile = null) {
+		Launch();
+		if (profile != null) profile();
+		Run("send " + menuMethod);
+		Assert.True(WaitFor(() => Rider && Mover.enabled, 30), "the rider never started");
+	}
+
+	/// <summary>The nearest active object of that name ahead of the rider.</summary>
+	protected GameObject Ahead (string name) {
+		GameObject best = null;
+		float z = Rider.transform.position.z;
+		foreach (string part in new[] { "StartPart", "Part", "Tutorial" })
+			for (int i = 0; i < 7; i++) {
+				GameObject root = GameObject.Find(part == "StartPart" ? "StartPart(Clone)" : part + i + "(Clone)");
+				if (root != null) best = Nearest(root.transform, name, z, best);
+			}
+		return best;
+	}
+	static GameObject Nearest (Transform t, string name, float z, GameObject best) {
+		foreach (Transform c in t) {
+			if (!c.gameObject.activeSelf) continue;
+			float cz = c.position.z;
+			if (c.name == name && cz > z + 1 && (best == null || cz < best.transform.position.z)) best = c.gameObject;
+			best = Nearest(c, name, z, best);
+		}
+		return best;
+	}
+
+	/// <summary>Puts the rider on the ground a little before the object, in line with it.</summary>
+	protected void PlaceRiderBefore (GameObject target, float distance = 4) {
+		Vector3 p = target.transform.position;
+		Rider.transform.position = new Vector3(p.x, 0.05f, p.z - distance);
 	}
 
 	/// <summary>What the console's `show` prints.</summary>
