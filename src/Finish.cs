@@ -6,6 +6,7 @@ public class Finish : MonoBehaviour {
 
 	void OnTriggerEnter(Collider other){
 		if (other.transform.tag == "Player" && !started){
+			started = true;
 			// Game type 0 shows the continue dialogue, 2 shows multiplayer results, and any other
 			// type shows single results.
 			if (Base.loadInfo.gameType == Base.GameType.SingleInfinite) {

@@ -9,6 +9,7 @@ public class FinishTutorial : MonoBehaviour {
 	/// </summary>
 	void OnTriggerEnter(Collider other){
 		if (other.transform.tag == "Player" && !started){
+			started = true;
 			HUD.hud.ResultSingleScreen();
 			Former.rider.GetComponent<MoveController>().EndOfRace(3f, true);
 			PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_PLACEHOLDER", true);

@@ -47,7 +47,7 @@ namespace UnityEngine {
 	public sealed class GameObject : Object {
 		internal Transform tr;
 		internal readonly List<Component> components = new List<Component>();
-		internal bool selfActive = true, keep, isAsset, awake;
+		internal bool selfActive = true, keep, isAsset;
 		public string tag = "Untagged";
 		public int layer;
 
