@@ -173,7 +173,7 @@ public static class Scenes {
 					Obj("startPoint", flyer.transform, 0, 3, 0);
 					break;
 				case 3:
-					Pipe<PipeCollision>(block, 52);
+					Pipe(block, 52, false);
 					break;
 				case 4:
 					GameObject tower = Obj("Tower", block, 8, 0, 18);
@@ -186,8 +186,8 @@ public static class Scenes {
 					Add<BallCollider>(Box("BallTrigger", ball.transform, new Vector3(-5, -1, 0), new Vector3(4, 2, 1.5f), true)).snows = new ParticleSystem[0];
 					break;
 				case 5:
-					Vehicle<BuldozerController, BuldozerCollider>("Buldozer", block, 12);
-					Vehicle<SnowmobileController, SnowmobileCollider>("Snowmobile", block, -12);
+					Vehicle<BuldozerController, BuldozerCollider>("Buldozer", block, -12);
+					Vehicle<SnowmobileController, SnowmobileCollider>("Snowmobile", block, -20);
 					Add<StormwindCollision>(Box("Stormwind", block, new Vector3(-8, 2, 50), new Vector3(4, 4, 4), true));
 					Add<PingPongArrow>(Obj("Arrow", block, 3, 1, 45));
 					break;
@@ -209,16 +209,20 @@ public static class Scenes {
 		for (int i = 0; i < 2; i++) Add<GateCollision>(Trigger("Gate" + i, g.transform, 0, 4 * i, 3)).controller = g;
 	}
 	/// <summary>A pipe: its move clip ends with the EndAnimation event that hands the rider back.</summary>
-	static Transform Pipe<T> (Transform block, float z) where T : Component {
+	static Transform Pipe (Transform block, float z, bool tutorial) {
 		GameObject pipe = Obj("Pipe", block, 0, 0, z);
 		Add<PipeController>(pipe);
 		AnimationClip move = Clip("move"), arrow = Clip("arrow");
 		move.AddEvent(new AnimationEvent { time = move.length, functionName = "EndAnimation" });
-		Animation anim = Add<Animation>(pipe);
-		anim.clips = new[] { move, arrow };
-		T trigger = Add<T>(Trigger("PipeCollision", pipe.transform, 0, 0, 3));
-		if (trigger is PipeCollision) { ((PipeCollision)(object)trigger).move = move; ((PipeCollision)(object)trigger).arrow = arrow; }
-		else { ((PipeCollisionTutorial)(object)trigger).move = move; ((PipeCollisionTutorial)(object)trigger).arrow = arrow; }
+		Add<Animation>(pipe).clips = new[] { move, arrow };
+		GameObject trigger = Trigger("PipeCollision", pipe.transform, 0, 0, 3);
+		if (tutorial) {
+			PipeCollisionTutorial p = Add<PipeCollisionTutorial>(trigger);
+			p.move = move; p.arrow = arrow;
+		} else {
+			PipeCollision p = Add<PipeCollision>(trigger);
+			p.move = move; p.arrow = arrow;
+		}
 		return pipe.transform;
 	}
 	static void Vehicle<TController, TCollider> (string name, Transform block, float x) where TController : Component where TCollider : Component {
@@ -227,8 +231,7 @@ public static class Scenes {
 		r.isKinematic = true;
 		r.useGravity = false;
 		Add<ConstantForce>(v);
-		Obj("Buldozer", v.transform).AddComponent<AudioSource>();
-		Obj("Light", v.transform.Find("Buldozer"));
+		Obj("Light", Obj("Buldozer", v.transform).transform);
 		Add<TCollider>(Box(name + "Trigger", v.transform, new Vector3(0, 0.5f, 4), new Vector3(4, 2, 4), true));
 		Add<TController>(v);
 	}
@@ -266,7 +269,7 @@ public static class Scenes {
 					Add<OutCollisionSpeed>(Box("OutCollisionSpeed", block, new Vector3(0, 1, 50), new Vector3(40, 2, 1.5f), true));
 					break;
 				case 5:
-					Transform pipe = Pipe<PipeCollisionTutorial>(block, 30);
+					Transform pipe = Pipe(block, 30, true);
 					Add<OutCollisionPipe>(Box("colliderOut", pipe, new Vector3(0, 1, 20), new Vector3(40, 2, 1.5f), true));
 					break;
 				case 6:
