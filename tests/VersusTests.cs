@@ -61,6 +61,29 @@ public class VersusTests : GameTest {
 		Assert.Equal(points, Base.profile.rankBank);
 	}
 
+	/// <summary>A race that ends in falls goes through the checks: a new best score first, the offer on a later turn.</summary>
+	[Fact]
+	public void RaceEndedByFallsShowsTheHighScoreThenTheOfferOnItsTurn () {
+		StartRun("StartVersusMode", () => Base.profile.totalLevelFinished = 1);
+		Run("tilt 0.3", "wait 2", "tilt 0", "wait 5", "tilt 0.3", "wait 2", "tilt 0");
+		Assert.True(WaitFor(() => UI("HighScoreScreen").gameObject.activeSelf, 8), "no high-score screen");
+		Assert.Equal(Base.profile.bestScore.ToString(), UI("HighScoreScreen/Background/LabelScoreVal").GetComponent<UILabel>().text);
+		Assert.True(Base.profile.bestScore > 0);
+		Run("click HighScoreScreen/Background/BtnNext");
+		Assert.True(UI("ResultsScreen2").gameObject.activeSelf);
+
+		Run("click ResultsScreen2/Background/BtnMainMenu", "wait 2");
+		Assert.Equal(1, Base.qtyBannerLoaded);
+		Relaunch();
+		Run("send StartVersusMode");
+		Assert.True(WaitFor(() => Rider && Mover.enabled, 30));
+		Run("tilt 0.3", "wait 2", "tilt 0", "wait 5", "tilt 0.3", "wait 2", "tilt 0");
+		Assert.True(WaitFor(() => UI("OfferGoPro/Background").gameObject.activeSelf, 8), "no offer");
+		Assert.Equal(1, PlayerPrefs.GetInt("GoPro", 0));
+		Run("click OfferGoPro/Background/BtnSkip");
+		Assert.True(UI("ResultsScreen2").gameObject.activeSelf);
+	}
+
 	/// <summary>Rank points by place and rank, and the other rows' scores estimated from the player's.</summary>
 	[Fact]
 	public void RankPointsAndScoresByPlace () {
