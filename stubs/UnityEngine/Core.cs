@@ -8,7 +8,6 @@ using System.Reflection;
 namespace UnityEngine {
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum HideFlags { None }
 
 	public class Object {
 		static int nextId;
@@ -17,7 +16,6 @@ namespace UnityEngine {
 		string objectName = string.Empty;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID () { return id; }
 
 		static bool IsNull (Object o) { return (object)o == null || o.destroyed; }
@@ -34,10 +32,8 @@ namespace UnityEngine {
 
 		public static Object Instantiate (Object original) { return Host.Clone(original, null, null); }
 		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) { return Host.Clone(original, position, rotation); }
-		public static T Instantiate<T> (T original) where T : Object { return (T)Host.Clone(original, null, null); }
 		public static void Destroy (Object obj) { Destroy(obj, 0f); }
 		public static void Destroy (Object obj, float t) { if (obj) Host.Destroy(obj, t); }
-		public static void DestroyImmediate (Object obj) { if (obj) Host.DestroyNow(obj); }
 		public static void DontDestroyOnLoad (Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go) go.transform.root.gameObject.keep = true;
@@ -51,7 +47,6 @@ namespace UnityEngine {
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject () : this("New Game Object") { }
 		public GameObject (string name, params Type[] types) {
 			this.name = name;
 			isAsset = Host.buildingAsset > 0;
@@ -66,7 +61,6 @@ namespace UnityEngine {
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return selfActive; } }
 		public bool activeInHierarchy { get { return selfActive && !destroyed && (tr.parentT == null || tr.parentT.go.activeInHierarchy); } }
-		public bool active { get { return activeSelf; } set { SetActive(value); } }
 		public void SetActive (bool value) {
 			if (value == selfActive) return;
 			bool was = activeInHierarchy;
@@ -152,7 +146,6 @@ namespace UnityEngine {
 			foreach (GameObject g in Host.Objects()) if (g.activeInHierarchy && g.tag == tag) return g;
 			return null;
 		}
-		public static GameObject FindGameObjectWithTag (string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag (string tag) {
 			List<GameObject> l = new List<GameObject>();
 			foreach (GameObject g in Host.Objects()) if (g.activeInHierarchy && g.tag == tag) l.Add(g);
@@ -167,7 +160,6 @@ namespace UnityEngine {
 		public Transform transform { get { return go.tr; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public Component GetComponent (Type t) { return go.GetComponent(t); }
 		public T GetComponent<T> () where T : Component { return go.GetComponent<T>(); }
 		public T GetComponentInChildren<T> () where T : Component { return go.GetComponentInChildren<T>(); }
 		public T[] GetComponents<T> () where T : Component { return go.GetComponents<T>(); }
@@ -198,23 +190,15 @@ namespace UnityEngine {
 				if (awoken && go.activeInHierarchy) Host.Call(this, value ? "OnEnable" : "OnDisable");
 			}
 		}
-		public bool isActiveAndEnabled { get { return isEnabled && go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour {
-		public Coroutine StartCoroutine (IEnumerator routine) { return Host.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine (string method) {
-			return Host.StartCoroutine(this, (IEnumerator)Host.Call(this, method), method);
-		}
-		public void StopCoroutine (string method) { Host.StopCoroutines(this, method); }
-		public void StopCoroutine (Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines () { Host.StopCoroutines(this, null); }
+		public Coroutine StartCoroutine (IEnumerator routine) { return Host.StartCoroutine(this, routine); }
+		public void StopAllCoroutines () { Host.StopCoroutines(this); }
 		public void Invoke (string method, float time) { Host.AddInvoke(this, method, time, -1); }
 		public void InvokeRepeating (string method, float time, float rate) { Host.AddInvoke(this, method, time, rate); }
 		public void CancelInvoke () { Host.CancelInvoke(this, null); }
 		public void CancelInvoke (string method) { Host.CancelInvoke(this, method); }
-		public bool IsInvoking (string method) { return Host.IsInvoking(this, method); }
-		public static void print (object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable {
@@ -251,16 +235,12 @@ namespace UnityEngine {
 			v = Quaternion.Inverse(localRot) * (v - localPos);
 			return new Vector3(v.x / localScl.x, v.y / localScl.y, v.z / localScl.z);
 		}
-		public Vector3 TransformDirection (Vector3 d) { return rotation * d; }
 		public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
 
 		public void LookAt (Vector3 target) {
 			Vector3 d = target - position;
 			if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, Vector3.up);
 		}
-		public void LookAt (Transform target) { LookAt(target.position); }
-		public void Translate (Vector3 d) { position += rotation * d; }
-		public void Rotate (Vector3 euler) { localRot = localRot * Quaternion.Euler(euler); }
 
 		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 		public void SetParent (Transform p, bool worldPositionStays = true) {
@@ -308,7 +288,6 @@ namespace UnityEngine {
 	public class YieldInstruction { }
 	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
-		internal string method;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal int frame;
@@ -326,6 +305,4 @@ namespace UnityEngine {
 	public sealed class RPC : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
 }

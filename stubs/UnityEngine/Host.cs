@@ -126,7 +126,7 @@ namespace UnityEngine {
 						else if (c is Behaviour && ((Behaviour)c).enabled) Call(c, "OnEnable");
 					} else if (c.awoken) {
 						if (c is Behaviour && ((Behaviour)c).enabled) Call(c, "OnDisable");
-						if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c, null);
+						if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
 					}
 				}
 			}
@@ -260,8 +260,8 @@ namespace UnityEngine {
 
 		// ---------------------------------------------------------------- coroutines and Invoke
 
-		internal static Coroutine StartCoroutine (MonoBehaviour owner, IEnumerator routine, string method) {
-			Coroutine co = new Coroutine { owner = owner, method = method };
+		internal static Coroutine StartCoroutine (MonoBehaviour owner, IEnumerator routine) {
+			Coroutine co = new Coroutine { owner = owner };
 			if (routine == null) { co.done = true; return co; }
 			co.stack.Push(routine);
 			Step(co);
@@ -292,8 +292,8 @@ namespace UnityEngine {
 			if (w is WaitForSeconds) return frameCount > co.frame && time >= co.until - 1e-6;
 			return frameCount > co.frame;
 		}
-		internal static void StopCoroutines (MonoBehaviour owner, string method) {
-			foreach (Coroutine co in coroutines) if (co.owner == (object)owner && (method == null || co.method == method)) co.done = true;
+		internal static void StopCoroutines (MonoBehaviour owner) {
+			foreach (Coroutine co in coroutines) if (co.owner == (object)owner) co.done = true;
 		}
 		static void RunCoroutines (bool fixedStep) {
 			foreach (Coroutine co in coroutines.ToList()) {
@@ -308,9 +308,6 @@ namespace UnityEngine {
 		}
 		internal static void CancelInvoke (MonoBehaviour owner, string method) {
 			invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-		internal static bool IsInvoking (MonoBehaviour owner, string method) {
-			return invokes.Any(i => i.owner == (object)owner && i.method == method);
 		}
 		static void RunInvokes () {
 			foreach (InvokeEntry i in invokes.ToList()) {
@@ -344,7 +341,7 @@ namespace UnityEngine {
 				if (b.destroyed || !b.enabled || !b.go.activeInHierarchy) continue;
 				b.started = true;
 				object r = Call(b, "Start");
-				if (r is IEnumerator) StartCoroutine(b, (IEnumerator)r, "Start");
+				if (r is IEnumerator) StartCoroutine(b, (IEnumerator)r);
 			}
 			while (fixedTime + FrameTime <= time + 1e-6) {
 				fixedTime += FrameTime;

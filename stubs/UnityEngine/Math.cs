@@ -9,8 +9,6 @@ namespace UnityEngine {
 		public Vector2 (float x, float y) { this.x = x; this.y = y; }
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
 		public static Vector2 operator + (Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator - (Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator * (Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public override string ToString () { return string.Format("({0:F1}, {1:F1})", x, y); }
 	}
 
@@ -18,7 +16,6 @@ namespace UnityEngine {
 	public struct Vector3 {
 		public float x, y, z;
 		public Vector3 (float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3 (float x, float y) { this.x = x; this.y = y; this.z = 0; }
 		public float this[int i] {
 			get { return i == 0 ? x : i == 1 ? y : z; }
 			set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; }
@@ -26,11 +23,8 @@ namespace UnityEngine {
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 		public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-		public static Vector3 down { get { return new Vector3(0, -1, 0); } }
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-		public static Vector3 back { get { return new Vector3(0, 0, -1); } }
 		public static Vector3 right { get { return new Vector3(1, 0, 0); } }
-		public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
 		public Vector3 normalized { get { return Normalize(this); } }
@@ -107,7 +101,6 @@ namespace UnityEngine {
 			Vector3 newUp = Vector3.Cross(forward, right);
 			return FromAxes(right, newUp, forward);
 		}
-		public static Quaternion LookRotation (Vector3 forward) { return LookRotation(forward, Vector3.up); }
 		public void SetLookRotation (Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
 		static Quaternion FromAxes (Vector3 r, Vector3 u, Vector3 f) {
@@ -200,7 +193,6 @@ namespace UnityEngine {
 		public Vector3 MultiplyPoint3x4 (Vector3 v) {
 			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z + m03, m10 * v.x + m11 * v.y + m12 * v.z + m13, m20 * v.x + m21 * v.y + m22 * v.z + m23);
 		}
-		public Vector3 MultiplyPoint (Vector3 v) { return MultiplyPoint3x4(v); }
 		public Vector3 MultiplyVector (Vector3 v) {
 			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
 		}
@@ -210,7 +202,6 @@ namespace UnityEngine {
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
 		public static float Abs (float f) { return Math.Abs(f); }
 		public static int Abs (int i) { return Math.Abs(i); }
 		public static float Min (float a, float b) { return a < b ? a : b; }
@@ -219,16 +210,8 @@ namespace UnityEngine {
 		public static int Max (int a, int b) { return a > b ? a : b; }
 		public static float Pow (float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Sqrt (float f) { return (float)Math.Sqrt(f); }
-		public static float Sin (float f) { return (float)Math.Sin(f); }
-		public static float Cos (float f) { return (float)Math.Cos(f); }
-		public static float Acos (float f) { return (float)Math.Acos(f); }
-		public static float Atan2 (float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Floor (float f) { return (float)Math.Floor(f); }
-		public static int FloorToInt (float f) { return (int)Math.Floor(f); }
-		public static int RoundToInt (float f) { return (int)Math.Round(f); }
-		public static float Sign (float f) { return f >= 0 ? 1f : -1f; }
 		public static float Clamp (float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-		public static int Clamp (int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01 (float v) { return Clamp(v, 0, 1); }
 		public static float Lerp (float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float InverseLerp (float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
@@ -242,7 +225,6 @@ namespace UnityEngine {
 			t = Repeat(t, length * 2f);
 			return length - Math.Abs(t - length);
 		}
-		public static bool Approximately (float a, float b) { return Math.Abs(a - b) < 1e-6f * Math.Max(1, Math.Max(Math.Abs(a), Math.Abs(b))); }
 	}
 
 	[Serializable]
@@ -254,7 +236,6 @@ namespace UnityEngine {
 		public static Color green { get { return new Color(0, 1, 0); } }
 		public static Color blue { get { return new Color(0, 0, 1); } }
 		public static Color white { get { return new Color(1, 1, 1); } }
-		public static Color black { get { return new Color(0, 0, 0); } }
 		public static Color cyan { get { return new Color(0, 1, 1); } }
 		public static Color Lerp (Color x, Color y, float t) {
 			t = Mathf.Clamp01(t);
@@ -320,9 +301,7 @@ namespace UnityEngine {
 		static System.Random rnd = new System.Random();
 		/// <summary>Seeds the generator so that runs repeat.</summary>
 		public static int seed { set { rnd = new System.Random(value); } }
-		public static void InitState (int s) { seed = s; }
 		public static int Range (int min, int max) { return max <= min ? min : rnd.Next(min, max); }
 		public static float Range (float min, float max) { return min + (float)rnd.NextDouble() * (max - min); }
-		public static float value { get { return (float)rnd.NextDouble(); } }
 	}
 }

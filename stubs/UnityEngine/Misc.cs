@@ -14,10 +14,8 @@ namespace UnityEngine {
 	public static class Time {
 		public static float time { get { return (float)Host.time; } }
 		public static float deltaTime { get { return Host.deltaTime; } }
-		public static float fixedDeltaTime { get { return Host.FrameTime; } }
 		public static float timeSinceLevelLoad { get { return (float)(Host.time - Host.levelStart); } }
 		public static float realtimeSinceStartup { get { return (float)Host.realtime; } }
-		public static int frameCount { get { return Host.frameCount; } }
 		public static float timeScale { get { return Host.timeScale; } set { Host.timeScale = value; } }
 	}
 
@@ -25,7 +23,6 @@ namespace UnityEngine {
 		public static void Log (object message) { Console.WriteLine(message); }
 		public static void LogWarning (object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError (object message) { Console.WriteLine("Error: " + message); }
-		public static void LogException (Exception e) { Host.LogException(e); }
 		public static void DrawRay (Vector3 start, Vector3 dir, Color color) { }
 	}
 
@@ -39,7 +36,6 @@ namespace UnityEngine {
 
 	public static class Input {
 		public static Touch[] touches { get { return Host.touches; } }
-		public static int touchCount { get { return Host.touches.Length; } }
 		public static Vector3 acceleration { get { return Host.acceleration; } }
 		public static bool GetKeyDown (KeyCode key) { return Host.keysDown.Contains(key); }
 		public static bool anyKey { get { return Host.touches.Length > 0 || Host.keysDown.Count > 0; } }
@@ -108,9 +104,6 @@ namespace UnityEngine {
 		public static int GetInt (string key, int def = 0) { string v; return Values().TryGetValue(key, out v) ? int.Parse(v, CultureInfo.InvariantCulture) : def; }
 		public static float GetFloat (string key, float def = 0) { string v; return Values().TryGetValue(key, out v) ? float.Parse(v, CultureInfo.InvariantCulture) : def; }
 		public static void SetInt (string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat (string key, float value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-		public static bool HasKey (string key) { return Values().ContainsKey(key); }
-		public static void Save () { }
 	}
 
 	public static class Resources {
@@ -366,19 +359,16 @@ namespace UnityEngine {
 	}
 	public struct NetworkMessageInfo {
 		public double timestamp;
-		public NetworkPlayer sender;
 	}
 	public class BitStream {
-		public bool isWriting, isReading;
+		public bool isWriting;
 		public void Serialize (ref Vector3 v) { }
 		public void Serialize (ref Quaternion q) { }
-		public void Serialize (ref float f) { }
 	}
 	public static class Network {
 		static int viewIds;
 		public static NetworkPeerType peerType { get { return NetworkPeerType.Server; } }
 		public static bool isServer { get { return true; } }
-		public static bool isClient { get { return false; } }
 		public static NetworkPlayer player { get { return new NetworkPlayer(); } }
 		public static double time { get { return Host.realtime; } }
 		public static bool isMessageQueueRunning { get; set; }

@@ -42,16 +42,15 @@ namespace UnityEngine {
 	}
 
 	public class Rigidbody : Component {
-		public Vector3 velocity, angularVelocity, centerOfMass;
+		public Vector3 velocity, centerOfMass;
+		public float mass = 1f;
 		public bool useGravity = true, isKinematic, freezeRotation;
-		public float mass = 1f, drag;
 		internal Vector3? movePos;
 		internal Quaternion? moveRot;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 		public void MovePosition (Vector3 p) { movePos = p; }
 		public void MoveRotation (Quaternion q) { moveRot = q; }
-		public void AddForce (Vector3 f) { if (!isKinematic) velocity += f / mass * Time.fixedDeltaTime; }
 	}
 
 	public class ConstantForce : Behaviour {
@@ -81,12 +80,10 @@ namespace UnityEngine {
 			}
 			return found;
 		}
-		public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hit, float distance) { return Raycast(origin, direction, out hit, distance, ~0); }
 		public static bool Raycast (Vector3 origin, Vector3 direction, float distance, int layerMask) {
 			RaycastHit h;
 			return Raycast(origin, direction, out h, distance, layerMask);
 		}
-		public static bool Raycast (Vector3 origin, Vector3 direction, float distance) { return Raycast(origin, direction, distance, ~0); }
 
 		static Vector3 Normal (Bounds b, Vector3 p) {
 			Vector3 lo = p - b.min, hi = b.max - p;
