@@ -20,6 +20,8 @@ public abstract class GameTest : IDisposable {
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
 		Host.Reset();
 		if (!registered) { Scenes.Register(); registered = true; }
+		// The game's static state starts as in a new process.
+		Base.loadInfo = new Base.LoadInfo();
 		Main_menu.offerNotShowedYet = true;
 		Base.qtyBannerLoaded = 0;
 		BillingStore.AcceptPurchasesInTest(false);

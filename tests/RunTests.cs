@@ -11,11 +11,6 @@ using Xunit;
 /// </summary>
 public class RunTests : GameTest {
 
-	public RunTests () {
-		// The load parameters are static and each mode sets only some of them: start every test clean.
-		Base.loadInfo = new Base.LoadInfo();
-	}
-
 	// ---------------------------------------------------------------- course
 
 	[Fact]
