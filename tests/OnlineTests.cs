@@ -124,8 +124,10 @@ public class OnlineTests : IDisposable {
 	public void AdsVideoSignInStoreAndAnalyticsAnswerNo () {
 		string proxy = StartServer();
 		Play(proxy, "wait 6", "send OnBackBtn");
+		// Four turns into the trees for two falls: the parts come in a random order, and a turn on the kite or the pipe ends in none.
 		string log = Play(proxy, "wait 6", "send OnBtnAchievements", "send StartLocation1", "wait 14",
-			"tilt 0.3", "wait 2", "tilt 0", "wait 5", "tilt 0.3", "wait 2", "tilt 0", "wait 1",
+			"tilt 0.3", "wait 2", "tilt 0", "wait 3", "tilt 0.3", "wait 2", "tilt 0", "wait 3",
+			"tilt 0.3", "wait 2", "tilt 0", "wait 3", "tilt 0.3", "wait 2", "tilt 0", "wait 3",
 			"click Continue/back/play_film", "wait 5", "click ResultsScreen/Background/BtnMainMenu", "wait 3");
 		Assert.Contains("Ads: no ad for the bottom banner", log);
 		Assert.Contains("SPlog__ No offers", log);

@@ -122,11 +122,13 @@ public class RunTests : GameTest {
 			Run("wait 0.5");
 		}, "Flyer", "PipeCollision", "Flag0", "Gate0", "Springboard");
 
-		// The score is tallied once a second: take the counts of the frame before it changes.
+		// The score is tallied once a second: take the distance of the frame before it changes,
+		// at a tally whose frame passes nothing (the parts come in a random order).
+		Func<MoveController.Score, ulong> bonus = x => x.tricksQty + x.pipesQty * 1250u * 2 + x.parachuteQty * 350u * 2
+			+ x.gatesRightQty * 650u * 2 + x.flagsRightQty * 1000u * 2;
 		MoveController.Score s;
-		do { s = Mover.score; Run("wait 0.02"); } while (Mover.score.result == s.result);
-		ulong expected = (ulong)(s.moveDistanse * 10) + s.tricksQty + s.pipesQty * 1250u * 2 + s.parachuteQty * 350u * 2
-			+ s.gatesRightQty * 650u * 2 + s.flagsRightQty * 1000u * 2;
+		do { s = Mover.score; Run("wait 0.02"); } while (Mover.score.result == s.result || bonus(Mover.score) != bonus(s));
+		ulong expected = (ulong)(s.moveDistanse * 10) + bonus(s);
 		Assert.Equal(expected, Mover.score.result);
 		Assert.Equal(expected.ToString("N0"), Label("HUD/val_stars/Label"));
 	}
