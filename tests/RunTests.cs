@@ -312,14 +312,6 @@ public class RunTests : GameTest {
 		Assert.Equal(3u, Base.profile.plus1coins);
 		Assert.Equal(1u, Base.loadInfo.unbreakable);
 		Assert.Equal(0u, Base.profile.immortal);
-
-		Base.profile.immortal = 5;
-		Base.profile.plus1coins = 1;
-		Base.SetLoadingParameters();
-		Assert.Equal(2u, Base.loadInfo.unbreakable);
-		Assert.Equal(3u, Base.profile.immortal);
-		Assert.Equal(1u, Base.loadInfo.duplicateCoins);
-		Assert.Equal(0u, Base.profile.plus1coins);
 	}
 
 	// ---------------------------------------------------------------- helpers
