@@ -104,7 +104,7 @@ public static class Scenes {
 		GameObject course = new GameObject("Course");
 		Transform begin = Obj("BeginPoint", course.transform).transform;
 		Obj("Player0", begin, 0, 0.1f, 10); Obj("Player1", begin, 0, 0.1f, 10);
-		for (int i = 0; i < 3; i++) Obj("NPC" + i, begin, 0, 0.1f, 10);
+		for (int i = 0; i < 3; i++) Obj("NPC" + i, begin, -1.5f * i, 0.1f, 10);
 		Add<Loder>(course);
 		Add<NetLoder>(course).enabled = false;
 		Former former = Add<Former>(course);

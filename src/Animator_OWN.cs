@@ -464,7 +464,7 @@ public class Animator_OWN : MonoBehaviour
 
 
         // Наклоны - changed on 180
-        float zeroAngel = Get180Angel(cTransform.eulerAngles.x);    // смещаю точку отсчета
+        float zeroAngel = 0f;    // level ground is the reference for the rider's own pitch
         float forwardAngel = Get180Angel(zeroAngel + 60f);
         float backAngel = Get180Angel(zeroAngel - 60f);
         leanB.normalizedTime = Mathf.Lerp(leanB.normalizedTime, Mathf.InverseLerp(zeroAngel, forwardAngel, Mathf.Clamp(Get180Angel(angelX), zeroAngel, forwardAngel)), indexLean) * goofy;

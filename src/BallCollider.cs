@@ -20,6 +20,7 @@ public class BallCollider : MonoBehaviour {
 	
 	void OnTriggerEnter(Collider other){
 		if (other.transform.tag == "Player" && !started){
+			started = true;
 			pTransform.animation.Play();
 			pTransform.rigidbody.isKinematic = false;
 			if (Base.music.soundState) {

@@ -59,7 +59,7 @@ public class Former : MonoBehaviour {
 			
 			// The server draws with repetition. Buffered RPCs let clients that connect later
 			// receive every index.
-			for(sbyte i = 0; i < qtyParts; i++){
+			for(int i = 0; i < qtyParts; i++){
 				numParts[i] = Random.Range(0,(int)sampleParts.Length);
 				GameObject loaded = (GameObject)Instantiate(sampleParts[numParts[i]], Vector3.zero, Quaternion.identity ) as GameObject;
 					parts[i] = loaded.transform;
@@ -152,7 +152,7 @@ public class Former : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
 		}
 		
-		moveController.info.rotateY = inOut[0,0].rotation.y;	
+		moveController.info.rotateY = inOut[0,0].eulerAngles.y;	
 		moveController.backgroung.rotation = Quaternion.Euler(0, moveController.info.rotateY, 0);
 		
 		

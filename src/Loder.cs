@@ -73,9 +73,8 @@ public class Loder : MonoBehaviour {
 				
 				choisen = this.transform.Find("BeginPoint/NPC" + i);
 				
-				// Every racer starts at the player's position. Only its rotation comes from its
-				// own NPC point.
-				NPC[i].transform.position = pos;
+				// Every racer starts at its own NPC point.
+				NPC[i].transform.position = choisen.position;
 				NPC[i].transform.rotation = choisen.rotation;
 				NPC[i].GetComponent<NPCtracker>().numPoint = i;
 				

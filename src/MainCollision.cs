@@ -56,8 +56,8 @@ public class MainCollision : MonoBehaviour {
 
 		// Coins reappear 2 s after the last pickup. Restarting the timer keeps earlier ones hidden
 		// until then. While loadInfo.finish is set they stay hidden.
+		rend.enabled = false;
 		if (!Base.loadInfo.finish) {
-			rend.enabled = false;
 			coinsList.Add(rend);
 			CancelInvoke("RecoveryCoins");
 			Invoke("RecoveryCoins", 2f);

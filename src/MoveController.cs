@@ -172,8 +172,8 @@ public class MoveController : MonoBehaviour
         wheels = transform.Find("Wheels");
 
         if (Base.loadInfo.saveTrack) {
-            // Capacity must match the 4000 limit tested in DepositTimer; traffic stays null when
-            // saveTrack is off, so the recording coroutines run only under the same flag.
+            // Capacity is two above the 3998 limit tested in DepositTimer; traffic stays null
+            // when saveTrack is off, so the recording coroutines run only under the same flag.
             traffic = new NPCtracker.MoveData[4000];
         }
 
@@ -250,8 +250,8 @@ public class MoveController : MonoBehaviour
 
         moveDirection = cTransform.forward;
 
-        // The back ray hit is the one used for respawn and surface lookups.
-        hitCurrent = hitB;
+        // The last back ray hit on ground is the one used for respawn and surface lookups.
+        if (hitB.collider) hitCurrent = hitB;
         info.onSurface = CheckSurfaceOn(info.onSurface); //Surface analyze
 
         targetRotation = cTransform.rotation;
@@ -520,9 +520,9 @@ public class MoveController : MonoBehaviour
         info.canDoTrick = spring;
         info.terrainRocks = rock;
 
-        // Neither ray found ground under the board, so it is treated as a crash.
+        // Neither ray found ground under the board, so it is treated as a crash, once per fall.
         bool res = !(frontHit || backHit);
-        if (res)
+        if (res && !info.fallingOn)
         {
             sounder.PlaySexSound("death", 10);
             HeadDetectCollision();
@@ -857,8 +857,7 @@ public class MoveController : MonoBehaviour
         }
         else
         {
-            // Respawn takes the part under the last back raycast hit; hitCurrent must hold a hit
-            // collider here, or transform is null.
+            // Respawn takes the part under the last back raycast hit on ground.
             PartController part = hitCurrent.transform.root.GetComponent<PartController>();
             cTransform.position = part.GetRespawnPoint(cTransform.position);
 
@@ -1012,10 +1011,10 @@ public class MoveController : MonoBehaviour
     {
         while (tracking)
         {
-            // The recorder only writes while sec02 is below 4000; sec02 starts at 4000, so nothing
-            // is recorded until StartSavePath resets it to 0. Samples are taken every 0.2 s, so
-            // 4000 slots hold about 800 s of run.
-            if (sec02 < 4000)
+            // The recorder only writes while sec02 is below 3998, keeping the last two slots for
+            // the gap and the end marker; sec02 starts at 4000, so nothing is recorded until
+            // StartSavePath resets it to 0. Samples are taken every 0.2 s, about 800 s of run.
+            if (sec02 < 3998)
             {
                 float[] pos = new float[] {base.transform.position.x,
                     base.transform.position.y, base.transform.position.z};
@@ -1046,9 +1045,9 @@ public class MoveController : MonoBehaviour
         yield return new WaitForSeconds(timeWait);
         tracking = false;
         // The end marker goes one slot past the last increment, leaving one unwritten slot between
-        // the last sample and the marker; once all 4000 samples are written this index is 4001,
-        // outside the array.
-        sec02++;
+        // the last sample and the marker, where the reader stops; without any recording it takes
+        // the last slot.
+        sec02 = Mathf.Min(sec02, 3998) + 1;
         // A sample with every coordinate at -1 marks the end of the recorded run for the reader of
         // the file.
         float[] pos = new float[] { -1f, -1f, -1f };

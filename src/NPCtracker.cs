@@ -335,7 +335,9 @@ public class NPCtracker : MonoBehaviour {
 			else if(!parashyute)
 				playAnimations = playAnimations_standart;
 			
-			//Trick:
+			//Trick: kept until TricOff
+			if(IsInvoking("TricOff"))
+				playAnimations = playAnimations_tricks;
 			if(trickLevel > 0)
 				PlayTrick(trickLevel);
 
@@ -783,6 +785,7 @@ public class NPCtracker : MonoBehaviour {
 			WWW www = new WWW(filePath);
 			yield return www;
 			data = www.bytes;
+			www.Dispose();
 		}
 		else
 			data = File.ReadAllBytes(filePath);

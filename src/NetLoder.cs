@@ -80,8 +80,8 @@ public class NetLoder : MonoBehaviour {
 		Base.music.audioSources[1].volume = vol;
 
 		if (Network.isServer) {
-			// Only the server counts. Sending 5 down to -1 with the RPC shows 4, 3, 2, 1, GO, then
-			// 0 and -1 go out without a wait before BeginMovePlayers.
+			// Only the server counts. Sending 5 down to -1 with the RPC shows 4, 3, 2, 1, GO; then
+			// 0 and -1, which keep GO, go out without a wait before BeginMovePlayers.
 			int backTime = 6;
 			while (backTime >= 0) {
 				backTime--;
@@ -102,10 +102,10 @@ public class NetLoder : MonoBehaviour {
 
 	[RPC]
 	private void ChangeStartTimer(int second) {
-		// The value shown is one below the value sent, so 1 becomes "GO".
+		// The value shown is one below the value sent, so 1 becomes "GO"; 0 and -1 leave "GO".
 		if (second == 1)
 			HUD.hud.counter.text = "GO";
-		else
+		else if (second > 1)
 			HUD.hud.counter.text = (second - 1).ToString();
 	}
 

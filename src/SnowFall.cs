@@ -35,7 +35,7 @@ public class SnowFall : MonoBehaviour {
 		Matrix4x4 worldToCam = chrCamera.camera.worldToCameraMatrix;
 		// Negated third row of the world-to-camera matrix, which is the camera's forward direction
 		// in world space.
-		Vector3 worldDir = new Vector3 (- worldToCam.m02, -worldToCam.m12, -worldToCam.m22);
+		Vector3 worldDir = new Vector3 (- worldToCam.m20, -worldToCam.m21, -worldToCam.m22);
 		float viewness = Vector3.Dot (worldDir, movement);
 		
 		// Speed is normalised at 20 units/s, so 10 units/s gives a scale of 0.5.

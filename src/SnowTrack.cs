@@ -14,7 +14,7 @@ public class SnowTrack : MonoBehaviour {
 	private int nextVertexInChunk;
     private Vector3 refPos;
     private Vector3 refExtent;
-    private bool inAir;
+    private bool inAir = true;
     private MoveController character;
     private Transform trackTr;
 

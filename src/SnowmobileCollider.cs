@@ -9,6 +9,7 @@ public class SnowmobileCollider : MonoBehaviour {
 	/// </summary>
 	void OnTriggerEnter(Collider other){
 		if (other.transform.tag == "Player" && !started){
+			started = true;
 			transform.parent.GetComponent<SnowmobileController>().Begin();
 		}
 	}

@@ -199,6 +199,7 @@ namespace UnityEngine {
 		public void InvokeRepeating (string method, float time, float rate) { Host.AddInvoke(this, method, time, rate); }
 		public void CancelInvoke () { Host.CancelInvoke(this, null); }
 		public void CancelInvoke (string method) { Host.CancelInvoke(this, method); }
+		public bool IsInvoking (string method) { return Host.IsInvoking(this, method); }
 	}
 
 	public class Transform : Component, IEnumerable {

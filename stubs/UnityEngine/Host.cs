@@ -309,6 +309,9 @@ namespace UnityEngine {
 		internal static void CancelInvoke (MonoBehaviour owner, string method) {
 			invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
 		}
+		internal static bool IsInvoking (MonoBehaviour owner, string method) {
+			return invokes.Exists(i => i.owner == (object)owner && i.method == method);
+		}
 		static void RunInvokes () {
 			foreach (InvokeEntry i in invokes.ToList()) {
 				if (i.owner.destroyed) { invokes.Remove(i); continue; }

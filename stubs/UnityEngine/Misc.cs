@@ -114,7 +114,7 @@ namespace UnityEngine {
 	}
 
 	/// <summary>Fetches with HttpClient (which honours http_proxy) or reads a file:// path.</summary>
-	public sealed class WWW {
+	public sealed class WWW : IDisposable {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task<byte[]> task;
 		public WWW (string url) {
@@ -128,6 +128,7 @@ namespace UnityEngine {
 		public string error { get { WaitDone(); return task.IsFaulted ? task.Exception.InnerException.Message : null; } }
 		public byte[] bytes { get { WaitDone(); return task.Status == TaskStatus.RanToCompletion ? task.Result : new byte[0]; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+		public void Dispose () { }
 	}
 
 	// ---------------------------------------------------------------- plain holders
