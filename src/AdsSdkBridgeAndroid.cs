@@ -32,6 +32,7 @@ public class AdsSdkBridgeAndroid : AdsSdkBridge, IDisposable {
         this.api = new AndroidJavaObject(
             "com.moneytapp.sdk.android.unity.AdsUnity", activity
         );
+        activity.Dispose();
         AssignEvent("setFullscreenBannerViewListener_onBannerLoaded", () => {
             // Java listeners can fire off Unity's main thread, so the callback is handed to
             // RunOnMainThread before any game code runs.
@@ -122,6 +123,7 @@ public class AdsSdkBridgeAndroid : AdsSdkBridge, IDisposable {
         );
         AndroidJavaObject activity =
             unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        unityPlayer.Dispose();
         return activity;
     }
 

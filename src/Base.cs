@@ -232,8 +232,11 @@ public class Base : MonoBehaviour
 	}
 	
 	public static void SetLoadingParameters() {
-		// The attempt price is reset first because every game mode below relies on a price of 1.
+		// The attempt price is reset first because every game mode below relies on a price of 1;
+		// finish and saveTrack are set again only by the modes that use them.
 		loadInfo.attemptPrice = 1;
+		loadInfo.finish = false;
+		loadInfo.saveTrack = false;
 		// single infinite
 		if (loadInfo.gameType == GameType.SingleInfinite) {
 			if (profile.premiumLive) {loadInfo.attempts = 2;} else {loadInfo.attempts = 1;}
@@ -523,9 +526,9 @@ public class Base : MonoBehaviour
 	}
 	
 	public static float GetRankProgress (float diff = 0) {
+		// At rank 1 there is no next rank, so the progress is full.
+		if (GetRank() == 1) return 1f;
 		float current = GetScoreOfNextRank();
-		// At rank 1, GetScoreOfNextRank returns 0 while previous is 5000, so the result can be
-		// negative or out of range.
 		float previous = rankScore[15-GetRank()];
 		float start = profile.rankBank;
 		
@@ -615,13 +618,6 @@ public class Base : MonoBehaviour
 			Debug.Log("serverList.Count: " + lines.Length);
 
 			if (lines.Length > 0) {
-				if (missingInventary) {
-					//необходимо удалить файл, так как пополняем инвертарь
-					string name = tracks[index][UnityEngine.Random.Range(0, tracks[index].Length)];
-					File.Delete(name);
-					FlurryAndroid.logEvent("Deleted old track file: " + name);
-					Debug.Log("Deleted file: " + name);
-				}
 				string trackName = lines[UnityEngine.Random.Range(0, lines.Length)];
 				string filePath = Application.persistentDataPath + '/' + randomDirectory + '/' + trackName;
 				// The built path is checked to stay inside the track folder before anything is
@@ -635,6 +631,18 @@ public class Base : MonoBehaviour
 				www = new WWW(s2);
 				yield return www;
 				byte[] bytes = www.bytes;
+				// A failed or empty download saves nothing and deletes no old track.
+				if (www.error != null || bytes.Length == 0) {
+					Debug.LogWarning("Track file download failed: " + trackName + " " + www.error);
+					yield break;
+				}
+				if (missingInventary) {
+					//необходимо удалить файл, так как пополняем инвертарь
+					string name = tracks[index][UnityEngine.Random.Range(0, tracks[index].Length)];
+					File.Delete(name);
+					FlurryAndroid.logEvent("Deleted old track file: " + name);
+					Debug.Log("Deleted file: " + name);
+				}
 				Saver.BinarySave(bytes, filePath);
 				
 				FlurryAndroid.logEvent("Track file saved to: " + filePath);

@@ -410,7 +410,7 @@ public class HUD : MonoBehaviour
 
     /// <summary>
     /// The offer is shown only when the shop can take a purchase and the profile flag male is set.
-    /// Otherwise nothing is shown and the caller's flow stops here.
+    /// Otherwise the results are shown at once.
     /// </summary>
     public void OfferGoProTry2Show()
     {
@@ -419,6 +419,8 @@ public class HUD : MonoBehaviour
             NGUITools.SetActive(NGUI_offerGoPro, true);
             NGUITools.SetActive(NGUI_HUD, false);
         }
+        else
+            ResultMultiplayerScreen();
     }
 
     public void OfferSkip()
@@ -542,8 +544,8 @@ public class HUD : MonoBehaviour
             Base.CheckForInternetConnection(false))
         {
             AdsSdkSample.LoadFullScreen();
-            // Handlers are attached on every successful request; the same handlers can run more
-            // than once if several requests are made in one scene.
+            // Handlers are attached once: those of an earlier request are removed first.
+            RemoveAdsHandlers();
             AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerLoaded += Fullscreen_OnBannerLoaded;
             AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerLoadError += Fullscreen_OnBannerLoadError;
             AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerNoAd += Fullscreen_OnBannerNoAd;
@@ -555,6 +557,33 @@ public class HUD : MonoBehaviour
         }
         else
             tryBannerLoad = false;
+    }
+
+    /// <summary>
+    /// Detaches this HUD's fullscreen handlers from the persistent ads bridge.
+    /// </summary>
+    void RemoveAdsHandlers()
+    {
+        AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerLoaded -= Fullscreen_OnBannerLoaded;
+        AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerLoadError -= Fullscreen_OnBannerLoadError;
+        AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerNoAd -= Fullscreen_OnBannerNoAd;
+        AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerClose -= Fullscreen_OnBannerClose;
+        AdsSdkSample.adsSdk.sdk.Fullscreen_OnBannerClick -= Fullscreen_OnBannerClick;
+    }
+
+    /// <summary>
+    /// The persistent ads and offer plug-ins outlive this HUD, so its handlers leave with it.
+    /// </summary>
+    void OnDestroy()
+    {
+        if (AdsSdkSample.installed)
+            RemoveAdsHandlers();
+        if (sponsorPayPlugin != null)
+        {
+            sponsorPayPlugin.OnBrandEngageRequestResponseReceived -= OnSPBrandEngageResponseReceived;
+            sponsorPayPlugin.OnBrandEngageRequestErrorReceived -= OnSPBrandEngageErrorReceived;
+            sponsorPayPlugin.OnBrandEngageResultReceived -= OnMBEResultReceived;
+        }
     }
 
     /// <summary>
@@ -719,14 +748,14 @@ public class HUD : MonoBehaviour
     }
 
     /// <summary>
-    /// Called when the countdown runs out. A finished reward video counts as accepting the
-    /// continue, so the approval is checked before the run is ended.
+    /// Called when the countdown runs out. A finished reward video grants the continue free of
+    /// gold, so the approval is checked before the run is ended.
     /// </summary>
     void ContinueSkipped()
     {
         if (IsMbeApproved())
         {
-            ContinueAccepedConfirm();
+            ContinueActivate();
             ResetApprove();
             return;
         }
@@ -807,13 +836,13 @@ public class HUD : MonoBehaviour
     }
 
     /// <summary>
-    /// The price doubles before it is spent, and the doubled value is also what the next continue
-    /// will show. For example, a price of 10 spends 20 and leaves 20 as the next price.
+    /// The price shown is spent, then doubled for the next continue. For example, a price of 10
+    /// spends 10 and leaves 20 as the next price.
     /// </summary>
     void ContinueAccepedConfirm()
     {
-        Base.loadInfo.attemptPrice *= 2;
         Base.SpendGold(Base.loadInfo.attemptPrice);
+        Base.loadInfo.attemptPrice *= 2;
         ContinueActivate();
     }
 

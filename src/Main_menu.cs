@@ -12,7 +12,7 @@ public class Main_menu : MonoBehaviour {
 	
 	public static bool offerNotShowedYet = true;
 
-	private sbyte[] locationLoaded = new sbyte[2];
+	private static sbyte[] locationLoaded = new sbyte[2];
     
 	private GameObject root;
 	
@@ -1092,7 +1092,7 @@ public class Main_menu : MonoBehaviour {
 	public void StartLocation1 ()
 	{
 		Base.loadInfo.location = "place1";
-		// Counts how often place1 was started in this menu instance; StartLocation uses the gap
+		// Counts how often place1 was started while the game runs; StartLocation uses the gap
 		// between the two counters to stop one location repeating too often.
 		locationLoaded[0]++;
 		Base.loadInfo.gameType = Base.GameType.SingleInfinite;

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +40,23 @@ public abstract class GameTest : IDisposable {
 	}
 
 	protected string Log { get { return log.ToString(); } }
+
+	/// <summary>A server on this machine that answers each request with what <paramref name="answer"/> makes of its first line.</summary>
+	public static TcpListener Serve (Func<string, string> answer) {
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		Task.Run(() => {
+			while (true) {
+				TcpClient c;
+				try { c = listener.AcceptTcpClient(); } catch (SocketException) { return; }
+				using (c) using (NetworkStream s = c.GetStream()) {
+					byte[] response = Encoding.ASCII.GetBytes(answer(new StreamReader(s).ReadLine() ?? string.Empty));
+					s.Write(response, 0, response.Length);
+				}
+			}
+		});
+		return listener;
+	}
 
 	/// <summary>Starts the game at the menu, as the player does, and waits for the profile to load.</summary>
 	protected void Launch () {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -94,29 +93,27 @@ public class OnlineTests : IDisposable {
 		Assert.Contains("PlayGameServices: sign-in failed", log);
 	}
 
-	/// <summary>A track name that would leave the track folder is not written (the folder check in DownloadTrack).</summary>
+	/// <summary>A track name that would leave the track folder is not written (the folder check in DownloadTrack),
+	/// nor is a track whose download fails.</summary>
 	[Fact]
-	public void ATrackNameOutsideTheTrackFolderIsRefused () {
-		TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
-		fake.Start();
-		Task.Run(() => {
-			while (true) {
-				TcpClient c;
-				try { c = fake.AcceptTcpClient(); } catch (SocketException) { return; }
-				using (c) using (NetworkStream s = c.GetStream()) {
-					string request = new StreamReader(s).ReadLine() ?? string.Empty;
-					byte[] body = Encoding.ASCII.GetBytes(request.Contains("get_list.php?filter=") ? "../../escape.txt" : "x");
-					byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
-					s.Write(head, 0, head.Length);
-					s.Write(body, 0, body.Length);
-				}
-			}
+	public void ATrackNameOutsideTheTrackFolderOrAFailedDownloadIsRefused () {
+		string listed = "../../escape.txt";
+		TcpListener fake = GameTest.Serve(request => {
+			string body = request.Contains("get_list.php?filter=") ? listed : "";
+			return "HTTP/1.1 " + (request.Contains("/files/") ? "404 Not Found" : "200 OK") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body;
 		});
-		string log = Play("http://127.0.0.1:" + ((IPEndPoint)fake.LocalEndpoint).Port, "wait 8");
-		fake.Stop();
+		string proxy = "http://127.0.0.1:" + ((IPEndPoint)fake.LocalEndpoint).Port;
+		string log = Play(proxy, "wait 8");
 		Assert.Contains("Track file name is outside of the track directory: ../../escape.txt", log);
 		Assert.False(File.Exists(Path.Combine(dir, "escape.txt")));
 		Assert.DoesNotContain("Track file saved", log);
+
+		listed = "gone.txt";
+		log = Play(proxy, "wait 8");
+		fake.Stop();
+		Assert.Contains("Track file download failed: gone.txt", log);
+		Assert.DoesNotContain("Track file saved", log);
+		Assert.Empty(Directory.GetFiles(Path.Combine(dir, "profile"), "*.txt", SearchOption.AllDirectories));
 	}
 
 	/// <summary>Ads, rewarded video, sign-in, billing and analytics each reach their stand-in, and the game takes the "no" branch.</summary>

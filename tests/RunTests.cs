@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +45,11 @@ public class RunTests : GameTest {
 		Assert.True(Mover.info.smallJump);
 		Run("wait 1", "tilt 0.3", "wait 0.3");
 		Assert.True(Rider.transform.position.x > 1, "x " + Rider.transform.position.x);
+
+		// On a board pitched nose down the rider leans back.
+		Rider.transform.rotation = Quaternion.Euler(20, 0, 0);
+		Run("wait 0.02");
+		Assert.True(Rider.animation["add_cor_lean_B"].normalizedTime > 0);
 	}
 
 	[Fact]
@@ -82,6 +89,24 @@ public class RunTests : GameTest {
 			else Assert.Equal(speed + (name == "Speed_bonus" ? 20 : -15), Mover.maxSpeed);
 		}, "Cone_1", "Cone_1", "Speed_bonus", "Slow_bonus");
 		Assert.Equal("0", Label("HUD/val_coins/Label"));
+	}
+
+	[Fact]
+	public void BallRollsAtTheFirstTouchAndStopsForGoodFourSecondsLater () {
+		StartRun();
+		Run("wait 1");
+		GameObject trigger = Ahead("BallTrigger");
+		Rigidbody ball = trigger.transform.parent.rigidbody;
+		Vector3 start = ball.transform.position;
+		PlaceRiderBefore(trigger);
+		Assert.True(WaitFor(() => !ball.isKinematic, 1), "the ball never rolled");
+		// The rider stays on the ball's part, short of it, until the ball stops; then touches it again.
+		for (int i = 0; i < 10; i++) { PlaceRiderBefore(trigger, 25); Run("wait 0.4"); }
+		Assert.True(ball.isKinematic);
+		ball.transform.position = start;
+		PlaceRiderBefore(trigger);
+		Run("wait 0.5");
+		Assert.True(ball.isKinematic);
 	}
 
 	[Fact]
@@ -165,8 +190,20 @@ public class RunTests : GameTest {
 	// ---------------------------------------------------------------- falls
 
 	[Fact]
-	public void TreeFallRespawnsThenContinuesSpendDoubledGoldUntilTheStoreRefuses () {
-		StartRun(profile: () => Base.profile.gold = 3);
+	public void BoardOffTheGroundFallsOnceAndRespawnsOnTheLastPart () {
+		StartRun();
+		Run("wait 1");
+		Rider.transform.position += new Vector3(5000, 0, 0);
+		Assert.True(WaitFor(() => Mover.info.fallingOn, 1), "no fall off the ground");
+		Run("wait 1");
+		Assert.Equal(0, Base.loadInfo.attempts);
+		Assert.True(WaitFor(() => !Mover.info.fallingOn, 3), "no respawn");
+		Assert.Contains(Rider.transform.position, SpawnPoints());
+	}
+
+	[Fact]
+	public void TreeFallRespawnsThenContinuesFreeAfterAVideoOrForThePriceShownUntilTheStoreRefuses () {
+		StartRun(profile: () => Base.profile.gold = 2);
 		Assert.True(Ui("HUD/heart_0").activeSelf);
 		Assert.False(Ui("HUD/heart_1").activeSelf);
 		HitTree();
@@ -177,6 +214,15 @@ public class RunTests : GameTest {
 		Assert.Contains(Rider.transform.position, SpawnPoints());
 		Assert.True(Ui("HUD/bar_1").activeSelf);
 		Assert.True(WaitFor(() => !Ui("HUD/bar_1").activeSelf, 4), "the bar never ended");
+
+		HitTree();
+		Assert.True(Ui("Continue").activeSelf);
+		// The reward video ran to the end: the countdown then continues the run, free.
+		HUD.hud.OnMBEResultReceived("CLOSE_FINISHED");
+		Assert.True(WaitFor(() => !Ui("Continue").activeSelf, 5), "no continue after the video");
+		Assert.True(WaitFor(() => !Mover.info.fallingOn, 3), "no respawn after the video");
+		Assert.Equal(2u, Base.profile.gold);
+		Assert.Equal(1, Base.loadInfo.attemptPrice);
 
 		HitTree();
 		Assert.True(Ui("Continue").activeSelf);
@@ -194,6 +240,39 @@ public class RunTests : GameTest {
 		Assert.Equal("Purchase failed: payment not completed", gold.text);
 		Assert.Equal("0_start_menu", Application.loadedLevelName);
 		Assert.Equal(1u, Base.profile.gold);
+	}
+
+	/// <summary>A fullscreen ad is asked for at a continue, again four minutes later and on every other exit;
+	/// each answer reaches the HUD of the level played once, and not those of the levels restarted before.</summary>
+	[Fact]
+	public void FullscreenAdAnswersReachThePlayedLevelOnce () {
+		// A network: a proxy on this machine that answers every request.
+		TcpListener proxy = Serve(request => "HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+		IWebProxy before = WebRequest.DefaultWebProxy;
+		WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+		Func<int> answers = () => Log.Split("MoneyTap__ OnBannerNoAd").Length - 1;
+		try {
+			StartRun(profile: () => Base.profile.totalRun = 2);
+			HitTree();
+			HitTree();
+			Assert.True(WaitFor(() => answers() == 1, 1), "no ad asked for");
+			Run("click Continue/back/play", "wait 250");
+			HitTree();
+			Assert.True(WaitFor(() => answers() == 2, 1), "no ad asked for four minutes later");
+			for (int i = 0; i < 2; i++) {
+				Assert.True(WaitFor(() => Ui("ResultsScreen").activeSelf, 6), "no results");
+				MoveController played = Mover;
+				Run("click ResultsScreen/Background/BtnRestart");
+				Assert.True(WaitFor(() => !played && Rider && Mover.enabled, 30), "no restart");
+				HitTree();
+				HitTree();
+			}
+			Run("wait 0.1");
+			Assert.Equal(3, answers());
+		} finally {
+			WebRequest.DefaultWebProxy = before;
+			proxy.Stop();
+		}
 	}
 
 	[Fact]
@@ -229,6 +308,12 @@ public class RunTests : GameTest {
 		Run("click HUD/PauseBtn", "click PauseMenu/BtnRestart");
 		Assert.True(WaitFor(() => !first && Rider && Mover.enabled, 30), "no restart");
 		Assert.Equal("place1", Application.loadedLevelName);
+		// A video closed early asks for offers again: the answer reaches this HUD alone, not the one left behind.
+		Func<int> answers = () => Log.Split('\n').Count(l => l.Contains("SPlog__ No offers"));
+		int before = answers();
+		HUD.hud.OnMBEResultReceived("CLOSE_ABORTED");
+		Run("wait 0.1");
+		Assert.Equal(before + 1, answers());
 
 		Run("wait 8", "click HUD/PauseBtn");
 		MoveController.Score s = Mover.score;

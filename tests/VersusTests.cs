@@ -16,9 +16,21 @@ public class VersusTests : GameTest {
 		UILabel counter = UI("HUD/COUNTER").GetComponent<UILabel>();
 		Assert.True(WaitFor(() => counter.gameObject.activeSelf && counter.text == "4", 2));
 		Assert.False(Mover.enabled);
+
+		// The snowfall goes ahead of a moving camera along its view, however it is turned.
+		Transform cam = Camera.main.transform;
+		cam.rotation = Quaternion.Euler(30, 60, 0);
+		cam.position += cam.forward;
+		Run("wait 0.02");
+		Assert.True(Vector3.Dot(cam.forward, (GameObject.Find("/SnowFall").transform.position - cam.position).normalized) > 0.999f);
 		Assert.True(WaitFor(() => counter.text == "GO" || !counter.gameObject.activeSelf, 5));
 		Assert.True(WaitFor(() => Mover.enabled && Mover.info.velocity > 30, 2));
 		Assert.Equal(1, Base.loadInfo.attempts);
+
+		// The network countdown's last values, 0 and -1, leave GO on the counter.
+		NetworkView net = GameObject.Find("Course").networkView;
+		foreach (int second in new[] { 1, 0, -1 }) net.RPC("ChangeStartTimer", RPCMode.All, second);
+		Assert.Equal("GO", counter.text);
 	}
 
 	[Fact]
@@ -31,10 +43,15 @@ public class VersusTests : GameTest {
 
 	[Fact]
 	public void RacersReplayTheirRunsAndTheFinishRanksEveryone () {
-		StartRun("StartVersusMode", () => Base.profile.totalLevelFinished = 1);
+		Launch();
+		Base.profile.totalLevelFinished = 1;
+		Run("send StartVersusMode");
+		GameObject[] racers = null;
+		Assert.True(WaitFor(() => (racers = GameObject.FindGameObjectsWithTag("NPC")).Length == 3 && racers.All(r => r.GetComponent<NPCtracker>().numPoint >= 0), 30));
+		foreach (GameObject r in racers)
+			Assert.Equal(GameObject.Find("Course").transform.Find("BeginPoint/NPC" + r.GetComponent<NPCtracker>().numPoint).position, r.transform.position);
+		Assert.True(WaitFor(() => Mover.enabled, 10), "the rider never started");
 		Assert.Equal(Base.GameType.MultAsync, Base.loadInfo.gameType);
-		GameObject[] racers = GameObject.FindGameObjectsWithTag("NPC");
-		Assert.Equal(3, racers.Length);
 		float start = racers[0].transform.position.z;
 		Run("wait 5");
 		foreach (GameObject r in racers) {
@@ -56,7 +73,9 @@ public class VersusTests : GameTest {
 		Assert.Equal(HUD.hud.GetScoreByPlace(0, me, score).ToString(), results.Find("Background/Score_1").GetComponent<UILabel>().text);
 		Assert.Equal(Base.GetRank().ToString(), results.Find("Background/rank_left/Label").GetComponent<UILabel>().text);
 
-		Run("click ResultsScreen2/Background/BtnMainMenu", "wait 2");
+		// The next single run is an endless one, neither a finish run nor a recorded one.
+		Run("click ResultsScreen2/Background/BtnMainMenu", "wait 2", "send StartLocation1");
+		Assert.False(Base.loadInfo.finish || Base.loadInfo.saveTrack);
 		Relaunch();
 		Assert.Equal(points, Base.profile.rankBank);
 	}
@@ -82,6 +101,17 @@ public class VersusTests : GameTest {
 		Assert.Equal(1, PlayerPrefs.GetInt("GoPro", 0));
 		Run("click OfferGoPro/Background/BtnSkip");
 		Assert.True(UI("ResultsScreen2").gameObject.activeSelf);
+
+		// On its next turn, a player who no longer takes the offer gets the results.
+		Run("click ResultsScreen2/Background/BtnMainMenu", "wait 2");
+		Base.qtyBannerLoaded = 1;
+		PlayerPrefs.SetInt("GoPro", 2);
+		Base.profile.male = false;
+		Run("send StartVersusMode");
+		Assert.True(WaitFor(() => Rider && Mover.enabled, 30));
+		Run("tilt 0.3", "wait 2", "tilt 0", "wait 5", "tilt 0.3", "wait 2", "tilt 0");
+		Assert.True(WaitFor(() => UI("ResultsScreen2").gameObject.activeSelf, 8), "no results");
+		Assert.False(UI("OfferGoPro/Background").gameObject.activeSelf);
 	}
 
 	/// <summary>Rank points by place and rank, and the other rows' scores estimated from the player's.</summary>
