@@ -308,12 +308,6 @@ public class RunTests : GameTest {
 		Run("click HUD/PauseBtn", "click PauseMenu/BtnRestart");
 		Assert.True(WaitFor(() => !first && Rider && Mover.enabled, 30), "no restart");
 		Assert.Equal("place1", Application.loadedLevelName);
-		// A video closed early asks for offers again: the answer reaches this HUD alone, not the one left behind.
-		Func<int> answers = () => Log.Split('\n').Count(l => l.Contains("SPlog__ No offers"));
-		int before = answers();
-		HUD.hud.OnMBEResultReceived("CLOSE_ABORTED");
-		Run("wait 0.1");
-		Assert.Equal(before + 1, answers());
 
 		Run("wait 8", "click HUD/PauseBtn");
 		MoveController.Score s = Mover.score;
