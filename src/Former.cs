@@ -42,7 +42,7 @@ public class Former : MonoBehaviour {
 	IEnumerator Start () {
 		
 		
-		GameObject tLoaded = (GameObject)Instantiate(startPart, Vector3.zero, Quaternion.identity ) as GameObject;
+		GameObject tLoaded = (GameObject)Instantiate(startPart, Vector3.zero, Quaternion.identity );
 		Transform tStart = tLoaded.transform;
 		Transform[] parts  = new Transform[qtyParts];
 		////=======================  NET  LOAD  ========================
@@ -60,8 +60,8 @@ public class Former : MonoBehaviour {
 			// The server draws with repetition. Buffered RPCs let clients that connect later
 			// receive every index.
 			for(int i = 0; i < qtyParts; i++){
-				numParts[i] = Random.Range(0,(int)sampleParts.Length);
-				GameObject loaded = (GameObject)Instantiate(sampleParts[numParts[i]], Vector3.zero, Quaternion.identity ) as GameObject;
+				numParts[i] = Random.Range(0,sampleParts.Length);
+				GameObject loaded = (GameObject)Instantiate(sampleParts[numParts[i]], Vector3.zero, Quaternion.identity );
 					parts[i] = loaded.transform;
 					networkView.RPC("NumParts_ForClients", RPCMode.OthersBuffered, i, numParts[i]);
 				}
@@ -70,7 +70,7 @@ public class Former : MonoBehaviour {
 			// The client builds nothing until the last index (qtyParts - 1) has arrived.
 			while(!numPartsIsFull){yield return new WaitForEndOfFrame();}
 			for(sbyte i = 0; i < qtyParts; i++){
-				GameObject loaded = (GameObject)Instantiate(sampleParts[numParts[i]], Vector3.zero, Quaternion.identity ) as GameObject;
+				GameObject loaded = (GameObject)Instantiate(sampleParts[numParts[i]], Vector3.zero, Quaternion.identity );
 					parts[i] = loaded.transform;
 				}
 			}

@@ -14,7 +14,7 @@ public class Loder : MonoBehaviour {
 		// Single-player only. The network view is switched off.
 		if(!Base.loadInfo.net){
 			this.enabled = true;	
-			(this.transform.networkView as Behaviour).enabled = false;	
+			this.transform.networkView.enabled = false;	
 						
 			oldCamera = GameObject.Find("OldCamera");
 			
