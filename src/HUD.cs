@@ -209,10 +209,10 @@ public class HUD : MonoBehaviour
             // Child names count from 1 (Place_1..Place_4) while the arrays count from 0.
             for (int i = 1; i <= 4; i++)
             {
-                string ss = "Place_" + i;
-                place[i - 1] = background.transform.FindChild(ss).gameObject.GetComponent<UILabel>();
-                ss = "Score_" + i;
-                score[i - 1] = background.transform.FindChild(ss).gameObject.GetComponent<UILabel>();
+                string childName = "Place_" + i;
+                place[i - 1] = background.transform.FindChild(childName).gameObject.GetComponent<UILabel>();
+                childName = "Score_" + i;
+                score[i - 1] = background.transform.FindChild(childName).gameObject.GetComponent<UILabel>();
             }
         }
 
@@ -352,8 +352,8 @@ public class HUD : MonoBehaviour
             playerRank = new UILabel[4];
             for (int i = 1; i <= 4; i++)
             {
-                string ss = "rank_" + i + "/Label";
-                playerRank[i - 1] = background.transform.FindChild(ss).gameObject.GetComponent<UILabel>();
+                string childName = "rank_" + i + "/Label";
+                playerRank[i - 1] = background.transform.FindChild(childName).gameObject.GetComponent<UILabel>();
             }
             currRank = background.transform.FindChild("rank_left/Label").gameObject.GetComponent<UILabel>();
             nextRank = background.transform.FindChild("rank_right/Label").gameObject.GetComponent<UILabel>();
@@ -1079,11 +1079,8 @@ public class HUD : MonoBehaviour
     /// </summary>
     public int GetScoreByPlace(int place, int user_place, int user_score)
     {
-        int score;
         float[] k_score = { 1.71598f, 1.49296f, 1.31545f, 1, 0.84563f, 0.64352f, 0.46326f };
-        score = (int)(user_score * k_score[3 - user_place + place]);
-
-        return score;
+        return (int)(user_score * k_score[3 - user_place + place]);
     }
 
 
@@ -1100,8 +1097,7 @@ public class HUD : MonoBehaviour
         uint t = (uint)moveController.score.moveTime;
         uint minutes = t / 60;
         uint seconds = t % 60;
-        string result = string.Format("{0:00}:{1:00}", minutes, seconds);
-        resultTime.text = result;
+        resultTime.text = string.Format("{0:00}:{1:00}", minutes, seconds);
 
         // Exactly three NPC-tagged objects are expected, plus the player, to fill four places.
         GameObject[] tagNPC = GameObject.FindGameObjectsWithTag("NPC");
@@ -1114,14 +1110,14 @@ public class HUD : MonoBehaviour
         
         for (int i = 0; i < 3; i++)
         {
-            float ss = tagNPC[i].transform.position.z;
+            float npcZ = tagNPC[i].transform.position.z;
             // Keys must be unique in the dictionary, so tied positions are nudged forward by 0.01
             // until they are free. This puts the later entry just ahead in the ranking.
-            while(sort_list.ContainsKey(ss))
+            while(sort_list.ContainsKey(npcZ))
             {
-                ss += 0.01f;
+                npcZ += 0.01f;
             }
-            sort_list.Add(ss, tagNPC[i].GetComponent<NPCtracker>().NPCname);
+            sort_list.Add(npcZ, tagNPC[i].GetComponent<NPCtracker>().NPCname);
         }
         int user_place = 0;
         int k = 0;
@@ -1227,8 +1223,7 @@ public class HUD : MonoBehaviour
         uint t = (uint)moveController.score.moveTime;
         uint minutes = t / 60;
         uint seconds = t % 60;
-        string result = string.Format("{0:00}:{1:00}", minutes, seconds);    
-        resultTime.text = result;
+        resultTime.text = string.Format("{0:00}:{1:00}", minutes, seconds);
 
         resultVictory.text = "";
 
@@ -1430,11 +1425,11 @@ public class HUD : MonoBehaviour
                 PlayGameServices.submitScore("LEADERBOARD_DISTANCE_ID", (long)Base.profile.bestDistance);
             }
             Base.profile.totalCoins += moveController.score.coinsQty;
-            PlayGameServices.submitScore("LEADERBOARD_COINS_ID", (long)Base.profile.totalCoins);           
+            PlayGameServices.submitScore("LEADERBOARD_COINS_ID", Base.profile.totalCoins);           
             Base.profile.totalPipes += moveController.score.pipesQty;
-            PlayGameServices.submitScore("LEADERBOARD_PIPES_ID", (long)Base.profile.totalPipes);
+            PlayGameServices.submitScore("LEADERBOARD_PIPES_ID", Base.profile.totalPipes);
             Base.profile.totalParachutes += moveController.score.parachuteQty;
-            PlayGameServices.submitScore("LEADERBOARD_PARACHUTES_ID", (long)Base.profile.totalParachutes);
+            PlayGameServices.submitScore("LEADERBOARD_PARACHUTES_ID", Base.profile.totalParachutes);
             Base.profile.totalLevelFinished++;
             if (Base.loadInfo.duplicateCoins > 0)
             {

@@ -173,10 +173,10 @@ public class SplashScreen : MonoBehaviour
         {
             Destroy(oldCam.GetComponent<AudioListener>());
             Destroy(oldCam.GetComponent<GUILayer>());
-            Main_menu i = this.GetComponent<Main_menu>();
-            if (i != null)
+            Main_menu mainMenu = this.GetComponent<Main_menu>();
+            if (mainMenu != null)
             {
-                i.MenuOff();
+                mainMenu.MenuOff();
             }
             else
             {
