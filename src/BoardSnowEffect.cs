@@ -75,12 +75,12 @@ public class BoardSnowEffect : MonoBehaviour {
 	private void Update () {
 
 		// The texture is scrolled by time so the snow looks like it flows backwards.
-		float num = Time.timeSinceLevelLoad * 5;
-		lt.material.mainTextureOffset = new Vector2(-num,0);
-		rt.material.mainTextureOffset = new Vector2(-num,0);
+		float offset = Time.timeSinceLevelLoad * 5;
+		lt.material.mainTextureOffset = new Vector2(-offset,0);
+		rt.material.mainTextureOffset = new Vector2(-offset,0);
 		// Trails fade in only on the ground states (0 or 3) with no trick, fall, rail, rocks or
 		// small jump; otherwise they fade out.
-		if ((sbyte)moveController.info.flyingState == 3 || (sbyte)moveController.info.flyingState == 0) {
+		if (moveController.info.flyingState == MoveController.UpDown.Land || moveController.info.flyingState == MoveController.UpDown.Micro) {
 			if(!moveController.info.fallingOn && !moveController.info.trickOn && !moveController.info.canDoTrick
 			   && !moveController.info.terrainRocks && !moveController.info.railOn && !moveController.info.smallJump) {
 
@@ -113,7 +113,7 @@ public class BoardSnowEffect : MonoBehaviour {
 			iCurr = 0;
 
 		// In flying state 2 the stored height is 0, so only the horizontal path is replayed.
-		if ((sbyte)moveController.info.flyingState == 2) {
+		if (moveController.info.flyingState == MoveController.UpDown.Down) {
 			pos_LR3[iCurr, 0] = new Vector3 (loc_L3.position.x, 0, loc_L3.position.z);
 			pos_LR3[iCurr, 1] = new Vector3 (loc_R3.position.x, 0, loc_R3.position.z);
 			
@@ -138,30 +138,30 @@ public class BoardSnowEffect : MonoBehaviour {
 	private void PositionForward() {
 
 		// Wraps the lag back into the 0..5 range; the offset of 6 must match the buffer size.
-		sbyte num = (sbyte)(iCurr - passLegnth);
-		if (num < 0)
-						num = (sbyte)(6 + num);
+		sbyte slot = (sbyte)(iCurr - passLegnth);
+		if (slot < 0)
+						slot = (sbyte)(6 + slot);
 
 
 		// idleStay swaps which bone pair (3 or 2) trails and which follows its locator.
 		if(animator.idleStay) {
-			bone_L3.position = pos_LR3[num, 0];
-			bone_R3.position = pos_LR3[num, 1];
+			bone_L3.position = pos_LR3[slot, 0];
+			bone_R3.position = pos_LR3[slot, 1];
 			
 			bone_L2.position = loc_L2.position;
 			bone_R2.position = loc_R2.position;
 			
-			bone_L3.rotation = rot_LR3[num, 0];
-			bone_R3.rotation = rot_LR3[num, 1];
+			bone_L3.rotation = rot_LR3[slot, 0];
+			bone_R3.rotation = rot_LR3[slot, 1];
 		} else {
-			bone_L2.position = pos_LR2[num, 0];
-			bone_R2.position = pos_LR2[num, 1];
+			bone_L2.position = pos_LR2[slot, 0];
+			bone_R2.position = pos_LR2[slot, 1];
 			
 			bone_L3.position = loc_L3.position;
 			bone_R3.position = loc_R3.position;
 			
-			bone_L2.rotation = rot_LR2[num, 0];
-			bone_R2.rotation = rot_LR2[num, 1];
+			bone_L2.rotation = rot_LR2[slot, 0];
+			bone_R2.rotation = rot_LR2[slot, 1];
 		}
 	}
 

@@ -9,10 +9,10 @@ public class ChangeObjects : MonoBehaviour {
 			GameObject coins = transform.Find("Objects/Coins").gameObject;
 			coins.SetActive(false);
 			
-			GameObject trm = transform.Find("Objects/Start_gate_lv1").gameObject;
-			trm.SetActive(false);
-			trm = transform.Find("Objects/Start_gate").gameObject;
-			trm.SetActive(true);
+			GameObject gate = transform.Find("Objects/Start_gate_lv1").gameObject;
+			gate.SetActive(false);
+			gate = transform.Find("Objects/Start_gate").gameObject;
+			gate.SetActive(true);
 		}
 	}
 }

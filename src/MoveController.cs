@@ -483,13 +483,13 @@ public class MoveController : MonoBehaviour
     {
         Vector3 surf1 = Vector3.zero;
         Vector3 surf2 = Vector3.zero;
-        Vector3 upRayL = trRayForward.position + Vector3.up * upRayPoint;
-        Vector3 upRayR = trRayBack.position + Vector3.up * upRayPoint;
+        Vector3 upRayF = trRayForward.position + Vector3.up * upRayPoint;
+        Vector3 upRayB = trRayBack.position + Vector3.up * upRayPoint;
 
         bool spring = false;
         bool rock = false;
 
-        bool frontHit = Physics.Raycast(upRayL, -Vector3.up, out hitF, RAY_LENGTH, LAYER_MASK);
+        bool frontHit = Physics.Raycast(upRayF, -Vector3.up, out hitF, RAY_LENGTH, LAYER_MASK);
         if (frontHit)
         {
             surf1 = hitF.point;
@@ -502,7 +502,7 @@ public class MoveController : MonoBehaviour
                 rock = true;
             }
         }
-        bool backHit = Physics.Raycast(upRayR, -Vector3.up, out hitB, RAY_LENGTH, LAYER_MASK);
+        bool backHit = Physics.Raycast(upRayB, -Vector3.up, out hitB, RAY_LENGTH, LAYER_MASK);
         if (backHit)
         {
             surf2 = hitB.point;
@@ -521,8 +521,7 @@ public class MoveController : MonoBehaviour
         info.terrainRocks = rock;
 
         // Neither ray found ground under the board, so it is treated as a crash, once per fall.
-        bool res = !(frontHit || backHit);
-        if (res && !info.fallingOn)
+        if (!(frontHit || backHit) && !info.fallingOn)
         {
             sounder.PlaySexSound("death", 10);
             HeadDetectCollision();
@@ -782,8 +781,8 @@ public class MoveController : MonoBehaviour
             info.parachuteOn = false;
             cRigidbody.useGravity = true;
             animator.ParachuteOff();
-			ushort score = (ushort)(factors.parachute * Base.profile.currentBoard.multiplicator);
-			HUD.hud.ParachuteScore(score);
+			ushort bonus = (ushort)(factors.parachute * Base.profile.currentBoard.multiplicator);
+			HUD.hud.ParachuteScore(bonus);
             // Back-dates flyTime so CheckSurfaceOn treats the board as already 0.5 s into a fall
             // after the glide.
             info.flyTime = Time.timeSinceLevelLoad - 0.5f;
@@ -913,8 +912,8 @@ public class MoveController : MonoBehaviour
 
     void PipeUI()
     {
-        ushort score = (ushort)(factors.pipe * Base.profile.currentBoard.multiplicator);
-        HUD.hud.PipeScore(score);
+        ushort bonus = (ushort)(factors.pipe * Base.profile.currentBoard.multiplicator);
+        HUD.hud.PipeScore(bonus);
     }
 
 
