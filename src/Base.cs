@@ -600,8 +600,7 @@ public class Base : MonoBehaviour
 			}
 			
 			//Запрашиваем список имен файлов в выбранной директории
-			string s = "http://tracks-server.example/get_list.php?filter=" + randomDirectory;
-			WWW www = new WWW(s);
+			WWW www = new WWW("http://tracks-server.example/get_list.php?filter=" + randomDirectory);
 			yield return www;
 			//в качестве результата ответа мы получаем список файлов, разделенных запятыми
 			string[] lines = www.text.Trim().Split(',');
@@ -627,8 +626,7 @@ public class Base : MonoBehaviour
 					yield break;
 				}
 				//Дарим выбранный файл игроку
-				string s2 = "http://tracks-server.example/files/" + trackName;
-				www = new WWW(s2);
+				www = new WWW("http://tracks-server.example/files/" + trackName);
 				yield return www;
 				byte[] bytes = www.bytes;
 				// A failed or empty download saves nothing and deletes no old track.

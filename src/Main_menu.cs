@@ -198,8 +198,7 @@ public class Main_menu : MonoBehaviour {
             trix_confirm[i] = shopScreen[0].transform.FindChild("section_" + i.ToString() + "_price/confirm").gameObject;
             NGUITools.SetActive(trix_confirm[i], false);
         }
-        UIButton BtnPlay = screenShop.transform.FindChild("ZERO_ACTION").gameObject.GetComponent<UIButton>();
-        EventDelegate.Add(BtnPlay.onTouch, HideConfirm);
+        EventDelegate.Add(screenShop.transform.FindChild("ZERO_ACTION").gameObject.GetComponent<UIButton>().onTouch, HideConfirm);
 
         premiumLife_btn = new UIButton[2];
         premiumLife_w = new UIWidget[2];

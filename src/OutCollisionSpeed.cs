@@ -10,8 +10,7 @@ public class OutCollisionSpeed : MonoBehaviour {
 	void OnTriggerEnter(Collider other){
 		if (other.transform.tag == "Player" && !started){
 			started = true;
-			MoveController mc = Former.rider.GetComponent<MoveController>();
-			mc.respawnPoint = Vector3.zero;
+			Former.rider.GetComponent<MoveController>().respawnPoint = Vector3.zero;
 		}
 	}
 

@@ -89,8 +89,7 @@ namespace UnityEngine {
 		}
 		public T GetComponent<T> () where T : Component { return (T)GetComponent(typeof(T)); }
 		public T GetComponentInChildren<T> () where T : Component {
-			T found = FindInChildren<T>(this);
-			return found ?? GetComponent<T>();
+			return FindInChildren<T>(this) ?? GetComponent<T>();
 		}
 		static T FindInChildren<T> (GameObject g) where T : Component {
 			T c = (T)g.Strict(typeof(T));
