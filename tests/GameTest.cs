@@ -76,7 +76,7 @@ public abstract class GameTest : IDisposable {
 
 	/// <summary>Runs frames until <paramref name="done"/> holds or the seconds pass; says whether it holds.</summary>
 	protected bool WaitFor (Func<bool> done, float seconds) {
-		for (float t = 0; t < seconds && !done(); t += 0.02f) Run("wait 0.02");
+		for (float t = 0; t < seconds && !done(); t += Host.FrameTime) Run("wait 0.02");
 		return done();
 	}
 
